@@ -163,12 +163,7 @@ namespace GALREVAN.Framework.ApiUtils.Authentication
         public void OnAuthorization(AuthorizationFilterContext context)
         {
             var key = context.HttpContext.RequestServices.GetRequiredService<IConfiguration>()["Jwt:Key"];
-            var parameters = new TokenValidationParameters
-            {
-                ValidateIssuer = false,
-                ValidateAudience = false,
-                IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(key))
-            };
+            var parameters = new TokenValidationParameters { ValidateIssuer = false, ValidateAudience = false, IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(key)) };
             try
             {
                 var user = new JwtSecurityTokenHandler().ValidateToken(context.HttpContext.Request.Headers.Authorization.ToString().Replace("Bearer ", ""), parameters, out _);
