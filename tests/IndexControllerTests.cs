@@ -6,7 +6,6 @@ using Npgsql;
 using System;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -29,14 +28,15 @@ namespace GALREVAN.SearchService.Apis.Tests
         }
 
         [Fact]
-        public async Task IndexReplacesADocumentIndexedAgain()
+        public async Task IndexKeepsSentKeywordsExtractsMissingOnesAndReplacesById()
         {
-            await Client(_appId).PostAsJsonAsync("v1/index", new { id = "d1", title = "Pears" });
-            var response = await Client(_appId).PostAsJsonAsync("api/v1/search/index", new { id = "d1", acl = new { read = "u1" } });
+            await Client(_appId).PostAsJsonAsync("v1/index", new { id = "d1", searchKeyword = "fruit" });
+            Assert.Equal("fruit", (await Stored(_appId))["d1"].GetProperty("SearchKeyword").GetString());
+            var response = await Client(_appId).PostAsJsonAsync("api/v1/search/index", new { id = "d1", description = "Red apples, red", acl = new { read = "u1" } });
 
             Assert.Equal(1, await Data(response));
             var stored = Assert.Single(await Stored(_appId)).Value;
-            Assert.Equal(JsonValueKind.Null, stored.GetProperty("Title").ValueKind);
+            Assert.Equal("d1 red apples", stored.GetProperty("SearchKeyword").GetString());
             Assert.Equal("u1", stored.GetProperty("ACL").GetProperty("read").GetString());
         }
 
@@ -56,7 +56,7 @@ namespace GALREVAN.SearchService.Apis.Tests
 
             Assert.Equal(HttpStatusCode.Unauthorized, (await Client(_appId).DeleteAsync("v1/index/d1")).StatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, (await Client(_appId, Token("1")).DeleteAsync("v1/index/d1")).StatusCode);
-            Assert.Equal(1, await Data(await Client(_appId, Token("1", "53252")).DeleteAsync("v1/index/d1")));
+            Assert.Equal(1, await Data(await Client(_appId, Token("53252")).DeleteAsync("v1/index/d1")));
             Assert.Equal("d2", Assert.Single(await Stored(_appId)).Key);
         }
 
@@ -92,11 +92,11 @@ namespace GALREVAN.SearchService.Apis.Tests
         private static async Task<int> Data(HttpResponseMessage response)
             => (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("data").GetInt32();
 
-        private string Token(params string[] permissions)
+        private string Token(string permission)
         {
             var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_factory.Services.GetRequiredService<IConfiguration>()["Jwt:Key"]));
             return new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(
-                claims: permissions.Select(permission => new Claim("permissions", permission)),
+                claims: new[] { new Claim("permissions", permission) },
                 expires: DateTime.UtcNow.AddMinutes(5),
                 signingCredentials: new SigningCredentials(key, SecurityAlgorithms.HmacSha256)));
         }

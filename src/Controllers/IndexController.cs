@@ -108,7 +108,7 @@ namespace GALREVAN.SearchService.Apis.Controllers
         private async Task<SearchDocumentResponseModel> ConvertToSearchDocumentEntity(SearchDocumentRequestModel model)
         {
             var document = AutoMapperUtils.AutoMap<SearchDocumentRequestModel, SearchDocumentResponseModel>(model);
-            if (!string.IsNullOrEmpty(document.SearchKeyword))
+            if (string.IsNullOrEmpty(document.SearchKeyword))
             {
                 var query = $"{document.Id} {document.Code} {document.Description} {document.Content}";
                 document.SearchKeyword = await _keywordsParser.ExtractKeywords(query);
