@@ -67,7 +67,8 @@ namespace GALREVAN.SearchService.Apis.Tests
             await Client(_appId).PostAsJsonAsync("v1/index/many", new[] { new { id = "d1" }, new { id = "d2" } });
             await Client(otherAppId).PostAsJsonAsync("v1/index", new { id = "d1" });
 
-            Assert.Equal(2, await Data(await Client(null).DeleteAsync($"v1/index/all-indexed-documents?applicationId={_appId}")));
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Client(_appId).DeleteAsync("v1/index/all-indexed-documents")).StatusCode);
+            Assert.Equal(2, await Data(await Client(null, Token("53252")).DeleteAsync($"v1/index/all-indexed-documents?applicationId={_appId}")));
             Assert.Empty(await Stored(_appId));
             Assert.Single(await Stored(otherAppId));
         }

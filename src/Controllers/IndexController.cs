@@ -92,6 +92,7 @@ namespace GALREVAN.SearchService.Apis.Controllers
         });
 
         [HttpDelete("all-indexed-documents")]
+        [PermissionJWT(53252)]
         [ProducesResponseType(typeof(ResponseObject<int>), StatusCodes.Status200OK)]
         public virtual async Task<IActionResult> DeleteAllIndexedDocument([FromQuery] Guid? applicationId)
         => await ExecuteFunction(async (appId) =>
