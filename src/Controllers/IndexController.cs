@@ -115,7 +115,7 @@ namespace GALREVAN.SearchService.Apis.Controllers
                 document.SearchKeyword = await _keywordsParser.ExtractKeywords(query);
             }
 
-            return document; ;
+            return document;
         }
     }
 }
