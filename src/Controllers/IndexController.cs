@@ -46,8 +46,7 @@ namespace GALREVAN.SearchService.Apis.Controllers
             model.ApplicationId = appId.Value.ToString();
 
             var document = await ConvertToSearchDocumentEntity(model);
-            var result = await _searchService.IndexAsync(new[] { document });
-            return result;
+            return await _searchService.IndexAsync(new[] { document });
         });
 
         [HttpPost("many")]
@@ -71,8 +70,7 @@ namespace GALREVAN.SearchService.Apis.Controllers
                 documents.Add(document);
             }
 
-            var result = await _searchService.IndexAsync(documents);
-            return result;
+            return await _searchService.IndexAsync(documents);
         });
 
         [HttpDelete("{id}")]
@@ -86,9 +84,7 @@ namespace GALREVAN.SearchService.Apis.Controllers
                 throw new ArgumentNullException("ApplicationIdNotFound");
             }
 
-            var deleteResult = await _searchService.DeleteAsync(appId.ToString(), id);
-
-            return deleteResult;
+            return await _searchService.DeleteAsync(appId.ToString(), id);
         });
 
         [HttpDelete("all-indexed-documents")]
@@ -102,8 +98,7 @@ namespace GALREVAN.SearchService.Apis.Controllers
                 throw new ArgumentNullException("ApplicationIdNotFound");
             }
 
-            var deleteResult = await _searchService.DeleteAllAsync(appId.ToString());
-            return deleteResult;
+            return await _searchService.DeleteAllAsync(appId.ToString());
         });
 
         private async Task<SearchDocumentResponseModel> ConvertToSearchDocumentEntity(SearchDocumentRequestModel model)
